@@ -4,23 +4,6 @@ using ULIB;
 using UnityEngine;
 
 /// <summary>
-/// Plain data for one spawned player: Num indexes Targets in SpawnPlayer, Pos is the spawn position
-/// and Transform holds the instantiated copy.
-/// </summary>
-public class MyPlayer{    
-    public int Num;
-    public Vector3 Pos;
-    public Transform Transform;
-
-    public MyPlayer()
-    {
-        Num = 0;
-        Pos = new Vector3(0, 0, 0);
-    }
-}
-
-
-/// <summary>
 /// Demo that runs, saves and loads a list of UCommand entries. Each entry targets "script", which
 /// Start registers as this component, so the commands reach ShowMessage, SpawnPlayer and the
 /// message field.

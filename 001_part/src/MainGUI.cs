@@ -49,7 +49,7 @@ public class MainGUI : MonoBehaviour
     private static readonly List<string> Recived = new List<string>() {"START"};
 
     private Vector2 _vec;
-    private bool _guiShow;
+    private static bool _guiShow;
     private bool _logShow;
     private Vector2 _logscroll;
 

@@ -89,9 +89,7 @@ public class MeshLoadExample : MonoBehaviour
 				// The saved bytes are compressed after encoding, while LoadMesh decodes the raw
 				// file bytes directly.
 				dataRaw = serializer.Compress(dataRaw);
-				// Saving appends "1" to the file name, while LoadMesh reads the name without it,
-				// so a saved mesh is not the one loaded back.
-				var sFile = new System.IO.FileStream("./Assets/UnityPHPGateway/Example/Data/"+targetFileName+"1.unp", System.IO.FileMode.Create);
+				var sFile = new System.IO.FileStream("./Assets/UnityPHPGateway/Example/Data/"+targetFileName+".unp", System.IO.FileMode.Create);
 				sFile.Write(dataRaw, 0, dataRaw.Length);
 				sFile.Close();
 			}
