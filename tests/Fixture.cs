@@ -38,6 +38,7 @@ public static class Fixture
 	/// <summary>Starts the player at scene 0, or jumps to a scene, and runs the lines; the screen after the last.</summary>
 	public static string Play(int scene, params string[] lines)
 	{
+		if (ULIB.LanguageManager.Translations.Contains("en")) ULIB.LanguageManager.Language = "en";
 		Player.Start(Url);
 		if (scene > 0)
 		{

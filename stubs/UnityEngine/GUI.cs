@@ -43,7 +43,8 @@ namespace UnityEngine
 		internal static bool Record(string kind, string text)
 		{
 			_drawing.Add(new Control { Kind = kind, Text = text });
-			bool hit = _click != null && (_click == text || _click == (_drawing.Count - 1).ToString());
+			bool clickable = kind == "button" || kind.StartsWith("toggle");
+			bool hit = clickable && _click != null && (_click == text || _click == (_drawing.Count - 1).ToString());
 			if (hit) _click = null;
 			return hit;
 		}
