@@ -48,19 +48,4 @@ public static class Fixture
 		foreach (string line in lines) Player.Execute(line);
 		return Player.Screen();
 	}
-
-	/// <summary>Runs frames until no request is pending.</summary>
-	public static void Settle()
-	{
-		for (int i = 0; i < 2000 && Engine.Pending; i++)
-		{
-			Engine.Frame();
-			System.Threading.Thread.Sleep(2);
-		}
-	}
-
-	public static int Count(string screen, string text)
-	{
-		return screen.Split('\n').Count(l => l.Contains(text));
-	}
 }

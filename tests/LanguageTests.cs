@@ -36,7 +36,7 @@ public class LanguageTests
 		LanguageManager.TranslationChanged += handler;
 		LanguageLoader.Init(false);
 		Assert.Empty(raised);
-		Fixture.Settle();
+		Player.Settle();
 		LanguageManager.TranslationChanged -= handler;
 		Assert.Equal(new[] { "en" }, raised);
 	}

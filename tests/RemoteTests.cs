@@ -15,7 +15,7 @@ public class RemoteTests
 		Gateway.GetSender().Call("Spawn", "Save", new Dictionary<int, MySpawn> { { 0, new MySpawn() }, { 1, new MySpawn() } }, reply => { saved = reply; repliedAt = Engine.Frames; });
 		Gateway.GetSender().Call("MyObject", "LoadMesh", "tower", reply => loaded = reply);
 		Assert.Null(saved);
-		Fixture.Settle();
+		Player.Settle();
 		Assert.Equal(2, saved);
 		Assert.True(repliedAt > calledAt);
 		Assert.Equal(8, ((Mesh)loaded).vertices.Length);
@@ -30,7 +30,7 @@ public class RemoteTests
 		Gateway.Init("http://127.0.0.1:1", "/ulib/", "gateway.php");
 		bool called = false;
 		Gateway.GetSender().Call("ScoreTable", "LoadScore", true, reply => called = true);
-		Fixture.Settle();
+		Player.Settle();
 		Assert.False(called);
 		Assert.Contains(errors, e => e.StartsWith("Gateway call ScoreTable.LoadScore failed"));
 	}

@@ -53,7 +53,8 @@ public class SceneTests
 		Assert.Contains("Player(Clone) pos (2.0, -1.0, -3.0)", screen);
 		screen = Fixture.Play(2, "set useLocalFile false", "click Load");
 		Assert.Contains("label \"Commands loaded.\"", screen);
-		screen = Fixture.Play(2, "set useLocalFile false", "click Load", "click Run");
+		Player.Execute("click Run");
+		screen = Player.Screen();
 		Assert.Contains("label \"A command from the server opened this window.\"", screen);
 		Assert.Contains("Player(Clone) pos (-2.0, 0.0, 4.0)", screen);
 	}
