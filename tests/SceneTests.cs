@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>Each scene as a user runs it from the player, through the real scripts and the server stand-in.</summary>
@@ -112,7 +113,9 @@ public class SceneTests
 	[Fact]
 	public void MenuSampleRunsItsCommandsEntersTheSubmenuAndChangesLanguage()
 	{
-		string screen = Fixture.Play(6, "click Message", "click Score");
+		Assert.Contains("texture \"bg\" x 64", Fixture.Play(6));
+		string screen = Fixture.Play(6, "click Start game", "click Message", "click Score");
+		Assert.True(int.Parse(Regex.Match(screen, "texture \"bg\" x (\\d+)").Groups[1].Value) > 64);
 		Assert.Contains("label \"Hello from the menu\"", screen);
 		Assert.Contains("label \"Game Score\"", screen);
 		screen = Fixture.Play(6, "click Language");

@@ -1,15 +1,15 @@
 // Stand-in for the Unity engine (not Unity itself): immediate-mode GUI that records, each frame,
-// the controls OnGUI draws. A click the host queues (by a control's text or its number) makes that
-// button return true, or that toggle flip, in the next frame; typed text becomes the value of a
-// text or password field. Layout calls only nest.
+// the controls OnGUI draws (a texture with the left edge of its rect). A click the host queues (by
+// a control's text or its number) makes that button return true, or that toggle flip, in the next
+// frame; typed text becomes the value of a text or password field. Layout calls only nest.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Control
 	{
-		public string Kind, Text;
-		public override string ToString() { return Kind + " \"" + Text + "\""; }
+		public string Kind, Text, Where = "";
+		public override string ToString() { return Kind + " \"" + Text + "\"" + Where; }
 	}
 
 	public class GUILayoutOption { }
@@ -59,7 +59,11 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Record("label", text); }
 		public static bool Button(Rect position, string text) { return Record("button", text); }
-		public static void DrawTexture(Rect position, Texture image) { Record("texture", image == null ? "" : image.name); }
+		public static void DrawTexture(Rect position, Texture image)
+		{
+			Record("texture", image == null ? "" : image.name);
+			_drawing[_drawing.Count - 1].Where = " x " + (int)position.x;
+		}
 		public static void BeginGroup(Rect position) { }
 		public static void EndGroup() { }
 
