@@ -118,9 +118,10 @@ public static class Player
 				break;
 			case "set":
 				string[] pair = rest.Split(new[] { ' ' }, 2);
-				Inspector[Application.loadedLevel][pair[0]] = pair.Length > 1 ? pair[1] : "";
+				string value = pair.Length > 1 ? pair[1] : "";
+				Inspector[Application.loadedLevel][pair[0]] = value;
 				foreach (MonoBehaviour script in Engine.Scene.Select(g => g.GetComponent<MonoBehaviour>()).Where(s => s != null))
-					Set(script, pair[0], pair.Length > 1 ? pair[1] : "");
+					Set(script, pair[0], value);
 				break;
 			default:
 				Console.WriteLine("Commands: click TEXT|NUMBER, type NUMBER TEXT, mouse X Y, set FIELD VALUE, quit");

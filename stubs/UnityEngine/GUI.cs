@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public class Control
 	{
-		public string Kind, Text, Where = "";
+		public string Kind, Text, Where;
 		public override string ToString() { return Kind + " \"" + Text + "\"" + Where; }
 	}
 
@@ -40,9 +40,9 @@ namespace UnityEngine
 			Typed.Clear();
 		}
 
-		internal static bool Record(string kind, string text)
+		internal static bool Record(string kind, string text, string where = "")
 		{
-			_drawing.Add(new Control { Kind = kind, Text = text });
+			_drawing.Add(new Control { Kind = kind, Text = text, Where = where });
 			bool clickable = kind == "button" || kind.StartsWith("toggle");
 			bool hit = clickable && _click != null && (_click == text || _click == (_drawing.Count - 1).ToString());
 			if (hit) _click = null;
@@ -59,11 +59,7 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { Record("label", text); }
 		public static bool Button(Rect position, string text) { return Record("button", text); }
-		public static void DrawTexture(Rect position, Texture image)
-		{
-			Record("texture", image == null ? "" : image.name);
-			_drawing[_drawing.Count - 1].Where = " x " + (int)position.x;
-		}
+		public static void DrawTexture(Rect position, Texture image) { Record("texture", image == null ? "" : image.name, " x " + (int)position.x); }
 		public static void BeginGroup(Rect position) { }
 		public static void EndGroup() { }
 
