@@ -78,6 +78,10 @@ public class SerializerTests
 		Assert.Equal(parent.transform.localPosition, back.transform.localPosition);
 		Assert.Equal(parent.transform.localRotation, back.transform.localRotation);
 		Assert.Equal("child", Assert.Single(back.transform.Cast<Transform>()).gameObject.name);
+
+		GameObject ground = new GameObject("ground");
+		ground.AddComponent<TerrainCollider>();
+		Assert.Null(RoundTrip(ground).GetComponent<Collider>());
 	}
 
 	[Fact]
@@ -126,10 +130,13 @@ public class SerializerTests
 	}
 
 	[Fact]
-	public void UnknownCodeOrNoBytesDecodeToNull()
+	public void UnknownCodeNoBytesOrAClassOutsideTheGameDecodeToNull()
 	{
 		Serializer serializer = new Serializer { debug = true };
 		Assert.Null(serializer.Decode(new byte[] { 99, 1, 2 }));
 		Assert.Null(serializer.Decode(new byte[0]));
+		byte[] name = System.Text.Encoding.UTF8.GetBytes("System.Text.StringBuilder");
+		byte[] record = new byte[] { 31 }.Concat(System.BitConverter.GetBytes(name.Length)).Concat(name).Concat(System.BitConverter.GetBytes(0)).ToArray();
+		Assert.Null(serializer.Decode(record));
 	}
 }

@@ -509,6 +509,8 @@ namespace ULIB{
 			if(ClassName!=null && ClassName.Length>1){
 				
 				Type ClassType = Type.GetType (ClassName)??FindType(ClassName);
+				if(ClassType!=null && !IsKnownType(ClassType))
+					ClassType=null;
 				int memberCount = 0;
 				
 				try{
@@ -521,8 +523,8 @@ namespace ULIB{
 				{
 					
 					UField dd=DecodeField(inBytes,ref startPos);
-					FieldInfo fi = ClassType.GetField(dd.name);
-					PropertyInfo pr = ClassType.GetProperty(dd.name);
+					FieldInfo fi = ClassType?.GetField(dd.name);
+					PropertyInfo pr = ClassType?.GetProperty(dd.name);
 					
 					if (fi != null) 
 					{
@@ -570,6 +572,7 @@ namespace ULIB{
 			}
 			catch{
 				Console.WriteLine("DecodeField Error");
+				throw;
 			}
 			return retVal;
 		}
@@ -1298,8 +1301,8 @@ namespace ULIB{
 				Collider cc=inObject.GetComponent<Collider>();
 				if(cc!=null)
 				{
-					hasCollider=true;
-					colliderbuff =EncodeCollider(cc);
+					colliderbuff =EncodeCollider(cc)??colliderbuff;
+					hasCollider=colliderbuff.Length>0;
 				}
 			}
 			
@@ -1624,7 +1627,7 @@ namespace ULIB{
 			object instance =new List<object>();
 			try
 			{
-				instance = spec!=null? Activator.CreateInstance(spec):new object();
+				instance = spec!=null? Activator.CreateInstance(spec):instance;
 			}
 			catch
 			{
@@ -1679,5 +1682,20 @@ namespace ULIB{
 			return ret;
 		}
 		int _nameKey=2;
+
+		/// <summary>
+		/// Object records are made only for classes of this library, of the engine, and of the
+		/// assemblies built on this library (a game's own data classes).
+		/// </summary>
+		private static bool IsKnownType(Type type)
+		{
+			Assembly library = typeof(Serializer).Assembly;
+			if(type.Assembly==library || type.Assembly==typeof(GameObject).Assembly)
+				return true;
+			foreach(AssemblyName reference in type.Assembly.GetReferencedAssemblies())
+				if(reference.FullName==library.FullName)
+					return true;
+			return false;
+		}
 	}
 }
