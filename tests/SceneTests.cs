@@ -114,8 +114,8 @@ public class SceneTests
 	public void MenuSampleRunsItsCommandsEntersTheSubmenuAndChangesLanguage()
 	{
 		Assert.Contains("texture \"bg\" x 64", Fixture.Play(6));
-		string screen = Fixture.Play(6, "click Start game", "click Message", "click Score");
-		Assert.True(int.Parse(Regex.Match(screen, "texture \"bg\" x (\\d+)").Groups[1].Value) > 64);
+		string screen = Fixture.Play(6, "click Start game", "click Score", "click Score", "click Message", "click Score");
+		Assert.InRange(int.Parse(Regex.Match(screen, "texture \"bg\" x (\\d+)").Groups[1].Value), 65, 69);
 		Assert.Contains("label \"Hello from the menu\"", screen);
 		Assert.Contains("label \"Game Score\"", screen);
 		screen = Fixture.Play(6, "click Language");

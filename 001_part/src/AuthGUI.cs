@@ -52,6 +52,10 @@ public class AuthGUI : MonoBehaviour {
         _showForm				= true;
     }
 
+    void OnDestroy () {
+        ULIB.LanguageManager.TranslationChanged -= EventOnChangeTranslation;
+    }
+
     void OnGUI () {
         GUI.skin = skin;
 

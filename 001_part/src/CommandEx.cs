@@ -81,8 +81,8 @@ public class CommandEx : MonoBehaviour
         gatewayName = "gateway.php";
         sessionid = "ONLYFORDEBUG";
         // Centred from the screen size at construction. For example, a 1024x768 screen puts the
-        // 256x256 window at (256, 256).
-        _winRect = new Rect(Screen.width*0.5f - 256f, Screen.height*0.5f - 128f, 256, 256);
+        // 256x256 window at (384, 256).
+        _winRect = new Rect(Screen.width*0.5f - 128f, Screen.height*0.5f - 128f, 256, 256);
         _winMsg = "WINDOWS MESSAGE";
         message = "commexmsg";
     }
@@ -116,6 +116,11 @@ public class CommandEx : MonoBehaviour
     {
         _menuLangCommand = LanguageManager.GetKeyList(languageListKey);
         _langLoaded = true;
+    }
+
+    private void OnDestroy()
+    {
+        LanguageManager.TranslationChanged -= EventOnChangeTranslation;
     }
 
     private void OnGUI()
@@ -271,7 +276,7 @@ public class CommandEx : MonoBehaviour
             // The server's MyObject.GetCommands is asked instead, and the reply arrives later
             // through OnLoadCommands.
             Gateway.GetSender().Call("MyObject", "GetCommands", null, OnLoadCommands);
-            message = "commexsavefail";
+            message = "commexloading";
         }
     }
 }

@@ -87,6 +87,12 @@ public class MainGUI : MonoBehaviour
         MenuManager.OnChangeMenu += OnChangeMenu;
     }
 
+    void OnDestroy()
+    {
+        LanguageManager.TranslationChanged -= EventOnChangeTranslation;
+        MenuManager.OnChangeMenu -= OnChangeMenu;
+    }
+
     /// <summary>
     /// The menu is requested only while _sendMenu is empty, so a later language switch reloads
     /// labels only.

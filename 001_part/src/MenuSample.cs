@@ -123,11 +123,18 @@ public class MenuSample : MonoBehaviour
 	{
 		if(_moveWin)
 		{
-			// The step grows with Time.time, so the slide speeds up the longer the game has been
-			// running; it stops once _menuLeft reaches or passes _targetMove.
-			if(_menuLeft < _targetMove) _menuLeft += Time.time * 10f;
+			// The step follows the frame time, so the slide keeps one speed; it stops once
+			// _menuLeft reaches or passes _targetMove.
+			if(_menuLeft < _targetMove) _menuLeft += Time.deltaTime * 10f;
 			else _moveWin = false;
 		}
+	}
+	
+	private void OnDestroy()
+	{
+		LanguageManager.TranslationChanged -= EventOnChangeTranslation;
+		MenuManager.OnChangeMenu -= OnMenuChange;
+		MenuManager.OnChangeIndex -= OnMenuChange;
 	}
 	
 	/// <summary>

@@ -41,6 +41,9 @@ public class MeshLoadExample : MonoBehaviour
 	private void EventOnChangeTranslation(string activedTranslation) 
 	{ _showForm = true; }
 	
+	private void OnDestroy()
+	{ LanguageManager.TranslationChanged -= EventOnChangeTranslation; }
+	
 	#endregion
 	
 	private void OnGUI()

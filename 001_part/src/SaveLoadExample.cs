@@ -36,6 +36,9 @@ public class SaveLoadExample : MonoBehaviour
 	private void EventOnChangeTranslation(string newLanguage)
 	{ _menuLangSpawn = LanguageManager.GetKeyList(languageListKey); _langLoaded = true; }
 	
+	private void OnDestroy()
+	{ LanguageManager.TranslationChanged -= EventOnChangeTranslation; }
+	
 	private void Update()
 	{
 		if(Input.GetMouseButton(0))

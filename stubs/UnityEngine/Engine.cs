@@ -26,8 +26,10 @@ namespace UnityEngine
 		/// <summary>True while a coroutine waits, as one does for a request.</summary>
 		public static bool Pending { get { return Coroutines.Count > 0; } }
 
+		/// <summary>Destroys the scripts of the current scene (OnDestroy), then builds scene index.</summary>
 		public static void LoadScene(int index)
 		{
+			foreach (MonoBehaviour s in Scene.SelectMany(g => g.Components).OfType<MonoBehaviour>().ToList()) Call(s, "OnDestroy");
 			Scene = new List<GameObject>();
 			Application.loadedLevel = index;
 			Scenes[index]();
