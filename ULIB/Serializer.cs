@@ -719,10 +719,10 @@ namespace ULIB{
 			string[] sharedMaterials =new string[0];
 			if(hasMeshRender)
 			{
-				MeshRenderer rendshit = gameObject.AddComponent<MeshRenderer>();
-				rendshit.enabled=false;
-				rendshit.castShadows= DecodeBoolean(inBytes,ref startPos);
-				rendshit.receiveShadows =DecodeBoolean(inBytes,ref startPos);
+				MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
+				meshRenderer.enabled=false;
+				meshRenderer.castShadows= DecodeBoolean(inBytes,ref startPos);
+				meshRenderer.receiveShadows =DecodeBoolean(inBytes,ref startPos);
 				sharedMaterials=(string[])DecodeArray(inBytes,ref startPos);
 
 			}
@@ -814,8 +814,8 @@ namespace ULIB{
 				}
 			
 			
-			bool childrenHerre = DecodeBoolean(inBytes,ref startPos);
-			if(childrenHerre)
+			bool hasChildren = DecodeBoolean(inBytes,ref startPos);
+			if(hasChildren)
 			{
 				Hashtable hh = DecodeHashtable(inBytes,ref startPos);
 				foreach(DictionaryEntry entr in hh)
@@ -1053,13 +1053,13 @@ namespace ULIB{
 			pos+=4;
 			
 			Vector3 inVector = new Vector3 ();
-			byte[] Uss;
-			Vector3[] mystotaveces = inObject.vertices;
+			byte[] vertexBytes;
+			Vector3[] myvertices = inObject.vertices;
 			for (int i=0; i<vertices_lenght; i++) 
 			{
-				inVector=mystotaveces[i];
-				Uss=EncodeVector3(inVector);
-				Buffer.BlockCopy(Uss, 0, buff, pos+(i*12), 12);
+				inVector=myvertices[i];
+				vertexBytes=EncodeVector3(inVector);
+				Buffer.BlockCopy(vertexBytes, 0, buff, pos+(i*12), 12);
 			}
 			pos +=(vertices_lenght)*12;
 			
@@ -1067,13 +1067,13 @@ namespace ULIB{
 			Buffer.BlockCopy(BitConverter.GetBytes(uv_lenght), 0, buff, pos, 4);
 			pos+=4;
 			Vector2 inVector2;
-			byte[] Uss2;
+			byte[] uvBytes;
 			Vector2[] mysuvs = inObject.uv;
 			for (int i=0; i<uv_lenght; i++)
 			{
 				inVector2=mysuvs[i];
-				Uss2=EncodeVector2(inVector2);
-				Buffer.BlockCopy(Uss2, 0, buff, pos+(i*8), 8);
+				uvBytes=EncodeVector2(inVector2);
+				Buffer.BlockCopy(uvBytes, 0, buff, pos+(i*8), 8);
 			}
 			pos +=(uv_lenght)*8;
 			
@@ -1325,16 +1325,16 @@ namespace ULIB{
 				childrenBuff = EncodeHashtable(h);
 			}
 			int layer = inObject.layer;
-			byte[] materialbitssss = new byte[0];
+			byte[] materialBits = new byte[0];
 			if(matpackedNow)
 			{
-				materialbitssss =EncodeDictionary(_materialPack);
+				materialBits =EncodeDictionary(_materialPack);
 			}
 			
-			byte[] texturebitssss = new byte[0];
+			byte[] textureBits = new byte[0];
 			if(texturePackedNow)
 			{
-				texturebitssss =EncodeDictionary(_texturePack);
+				textureBits =EncodeDictionary(_texturePack);
 			}
 			
 			byte[] namebytes = EncodeString(inObject.name);
@@ -1348,9 +1348,9 @@ namespace ULIB{
 				                   1							+
 				                   colliderbuff.Length			+
 				                   1							+
-				                   texturebitssss.Length		+
+				                   textureBits.Length		+
 				                   1							+
-				                   materialbitssss.Length		+
+				                   materialBits.Length		+
 				                   1							+
 				                   childrenBuff.Length			+
 				                   4							+
@@ -1381,14 +1381,14 @@ namespace ULIB{
 			Buffer.BlockCopy(EncodeBoolean(texturePackedNow),0,buff,cont,1);
 			cont +=1;
 			if(texturePackedNow){
-				Buffer.BlockCopy(texturebitssss,0,buff,cont,texturebitssss.Length);
-				cont +=texturebitssss.Length;}
+				Buffer.BlockCopy(textureBits,0,buff,cont,textureBits.Length);
+				cont +=textureBits.Length;}
 			
 			Buffer.BlockCopy(EncodeBoolean(matpackedNow),0,buff,cont,1);
 			cont +=1;
 			if(matpackedNow){
-				Buffer.BlockCopy(materialbitssss,0,buff,cont,materialbitssss.Length);
-				cont +=materialbitssss.Length;}
+				Buffer.BlockCopy(materialBits,0,buff,cont,materialBits.Length);
+				cont +=materialBits.Length;}
 			
 			Buffer.BlockCopy(EncodeBoolean(hasProjector),0,buff,cont,1);
 			cont +=1;
@@ -1439,13 +1439,13 @@ namespace ULIB{
 		{
 			byte[] arrayClassName=EncodeString(inObject.GetType().FullName);
 			Type objType = inObject.GetType();
-			FieldInfo[] propis = objType.GetFields();
+			FieldInfo[] fields = objType.GetFields();
 			PropertyInfo[] props = objType.GetProperties();
 			
 			int membersCount = 0;
 			byte[] bytsDeMembers=new byte[0];
 			
-			foreach(var o in propis)
+			foreach(var o in fields)
 			{
 				if(o.IsNotSerialized)continue;
 
