@@ -57,7 +57,7 @@ namespace ULIB{
 
 		private UBaseModel DecodeUBaseModel (byte [] inBytes, ref int startPos)
 		{
-			UBaseModel obj =new UBaseModel
+			return new UBaseModel
 			{
 					id=DecodeInteger(inBytes,ref startPos),
 					label =DecodeString(inBytes,ref startPos),
@@ -66,7 +66,6 @@ namespace ULIB{
 					parameters =(object[])Decode(inBytes,ref startPos),
 					value =Decode(inBytes,ref startPos),
 			};
-			return obj;
 		}
 		private UCommand DecodeUCommand (byte [] inBytes, ref int startPos)
 		{
@@ -102,7 +101,7 @@ namespace ULIB{
 		}
 		private UValue DecodeUValue (byte [] inBytes, ref int startPos)
 		{
-			UValue obj = new UValue(); ;
+			UValue obj = new UValue();
 			if (inBytes[startPos] == 2)
 				obj.changed =true;
 			startPos++;
@@ -118,7 +117,7 @@ namespace ULIB{
 		}
 		private UMenu DecodeUMenu (byte [] inBytes, ref int startPos)
 		{
-			UMenu obj = new UMenu
+			return new UMenu
 			{
 				id=DecodeInteger(inBytes,ref startPos),
 				parent =DecodeInteger(inBytes,ref startPos),
@@ -126,7 +125,6 @@ namespace ULIB{
 				commandIds = (List<int>)DecodeList(inBytes,ref startPos),
 				commands =(List<UCommand>)DecodeList(inBytes,ref startPos)
 			};
-			return obj;
 		}
 		
 		private byte[] EncodeUMenu (UMenu inObject)
@@ -167,7 +165,7 @@ namespace ULIB{
 			int maxBytes_Length = maxBytes.Length;
 			
 			
-			byte[] ubmBytes= EncodeUBaseModel(inObject as UValue);
+			byte[] ubmBytes= EncodeUBaseModel(inObject);
 			int ubmBytes_Length = ubmBytes.Length;
 			
 			byte[] buff= new byte[1+ubmBytes_Length+minBytes_Length+maxBytes_Length];
@@ -680,7 +678,7 @@ namespace ULIB{
 			Texture2D retVal = new Texture2D(width,height);
 			
 			TextureWrapMode texwrapmode = TextureWrapMode.Clamp;
-			if(inBytes[startPos]==(byte)0)
+			if(inBytes[startPos]==0)
 				texwrapmode = TextureWrapMode.Repeat;
 			startPos ++;
 			
@@ -824,8 +822,7 @@ namespace ULIB{
 				}
 			}
 			
-			int layer = DecodeInteger(inBytes,ref startPos);
-			gameObject.layer = layer;
+			gameObject.layer = DecodeInteger(inBytes,ref startPos);
 			
 			gameObject.transform.localPosition = DecodeVector3(inBytes,ref startPos);
 			gameObject.transform.localRotation = DecodeQuaternion(inBytes,ref startPos);
@@ -1117,9 +1114,9 @@ namespace ULIB{
 			Buffer.BlockCopy(EncodeInteger(inObject.width) , 0, buff, 0, EncodeInteger(inObject.width).Length );
 			Buffer.BlockCopy(EncodeInteger(inObject.height), 0, buff, 4, EncodeInteger(inObject.height).Length);
 			if(inObject.wrapMode==TextureWrapMode.Clamp)
-				buff[8]= (byte)1;
+				buff[8]= 1;
 			else
-				buff[8]=(byte)0;
+				buff[8]=0;
 			Buffer.BlockCopy(EncodeInteger(pngBytes.Length), 0, buff, 9, EncodeInteger(pngBytes.Length).Length);
 			Buffer.BlockCopy(name, 0, buff, 13, name.Length);
 			Buffer.BlockCopy(pngBytes, 0, buff, 13+name.Length, pngBytes.Length);
@@ -1418,9 +1415,9 @@ namespace ULIB{
 			cont +=4*4;
 			
 			Buffer.BlockCopy(EncodeVector3(inObject.transform.localScale),0,buff,cont,4*3);
-		#endregion
 			return buff;
 		}
+		#endregion
 		
 		private static byte[] EncodeRect(Rect inObject)
 		{
@@ -1581,7 +1578,7 @@ namespace ULIB{
 				
 				buff= new byte[9 +comprimedLen];
 				//Asigno el tipo de paquete
-				buff[0]=(byte)(30);
+				buff[0]=30;
 				//Asigno el tamaño comprimido
 				Buffer.BlockCopy(EncodeInteger(comprimedLen),0,buff,1,4);
 				//Asigno el tamaño sin comprimir
@@ -1678,8 +1675,7 @@ namespace ULIB{
 			}
 			}
 
-			var ret = tipo??GetType().Assembly.GetType(typeclassName,false,true);
-			return ret;
+			return tipo??GetType().Assembly.GetType(typeclassName,false,true);
 		}
 		int _nameKey=2;
 
