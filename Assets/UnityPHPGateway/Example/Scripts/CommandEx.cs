@@ -224,17 +224,17 @@ public class CommandEx : MonoBehaviour
         if (useLocalFile && !Application.isWebPlayer)
         {
             Serializer commandSerializer = new Serializer();
-            byte[] _bytes = commandSerializer.Encode(_commandList);
+            byte[] bytes = commandSerializer.Encode(_commandList);
             // Compression is applied to the already encoded bytes.
             if (compress)
             {
-                _bytes = commandSerializer.Compress( _bytes );
+                bytes = commandSerializer.Compress( bytes );
             }
             // FileMode.Create overwrites an existing file. The path is relative to the working
             // directory.
             FileStream flux =
                 new FileStream("./Assets/UnityPHPGateway/Example/Data/commands.unp", FileMode.Create);
-            flux.Write(_bytes, 0, _bytes.Length);
+            flux.Write(bytes, 0, bytes.Length);
             flux.Close();
 
             message = "commexsaved";
@@ -263,13 +263,13 @@ public class CommandEx : MonoBehaviour
             FileStream flux =
                 new FileStream("./Assets/UnityPHPGateway/Example/Data/commands.unp", FileMode.Open);
             // The buffer is sized to the whole file.
-            byte[] _bytes = new byte[flux.Length];
-            flux.Read(_bytes, 0, (int)flux.Length);
+            byte[] bytes = new byte[flux.Length];
+            flux.Read(bytes, 0, (int)flux.Length);
             flux.Close();
 
             Serializer commandSerializer = new Serializer();
 
-            OnLoadCommands(commandSerializer.Decode(_bytes));
+            OnLoadCommands(commandSerializer.Decode(bytes));
         }
         else
         {

@@ -35,16 +35,15 @@ public class MenuSample : MonoBehaviour
 		// Resting x of the menu; StartGame resets to this value before sliding.
 		_menuLeft = 64f;
 		_serializer = new Serializer();
-		var dic = new Dictionary<int, string>();
+		_score = new Dictionary<int, string>();
 		// Fixed sample scores keyed by rank; ScoreWin prints them in dictionary enumeration order.
-		dic.Add(1, "Player 2 	654");
-		dic.Add(2, "Player 7 	543");
-		dic.Add(3, "Player 6 	432");
-		dic.Add(4, "Player 5 	321");
-		dic.Add(5, "Player 1 	210");
-		dic.Add(6, "Player 4 	123");
-		dic.Add(7, "Player 3 	111");
-		_score = dic;		
+		_score.Add(1, "Player 2 	654");
+		_score.Add(2, "Player 7 	543");
+		_score.Add(3, "Player 6 	432");
+		_score.Add(4, "Player 5 	321");
+		_score.Add(5, "Player 1 	210");
+		_score.Add(6, "Player 4 	123");
+		_score.Add(7, "Player 3 	111");
 	}
 	
 	private void Start()

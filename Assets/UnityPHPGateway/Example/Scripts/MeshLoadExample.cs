@@ -109,8 +109,7 @@ public class MeshLoadExample : MonoBehaviour
 			file.Read(buffer, 0, (int)file.Length);
 			file.Close();
 			var serializer = new Serializer();
-			var resultData = serializer.Decode(buffer);
-			OnLoadMesh(resultData);
+			OnLoadMesh(serializer.Decode(buffer));
 		
 		}
 		else Gateway.GetSender().Call("MyObject", "LoadMesh", targetFileName, OnLoadMesh);

@@ -101,24 +101,24 @@ public class SaveLoadExample : MonoBehaviour
 	
 	private void SaveSpawned()
 	{
-		var howSave = new Dictionary<int, MySpawn>();
+		var toSave = new Dictionary<int, MySpawn>();
 		
 		// Keys are the list positions 0..Count-1, giving a stable order on reload.
 		for(var i=0;i<_spawnList.Count;i++)
-		{ var sp = _spawnList[i]; howSave.Add(i, new MySpawn(sp.Num, sp.Pos)); }
+		{ var sp = _spawnList[i]; toSave.Add(i, new MySpawn(sp.Num, sp.Pos)); }
 		
 		if(useLocalFile && !Application.isWebPlayer)
 		{
 			var serializer = new Serializer();
-			var dataRaw = serializer.Encode(howSave);
+			var dataRaw = serializer.Encode(toSave);
 			dataRaw = serializer.Compress(dataRaw);
 			var sFile = new System.IO.FileStream("./Assets/UnityPHPGateway/Example/Data/spawnlist.unp", System.IO.FileMode.Create);
 			sFile.Write(dataRaw, 0, dataRaw.Length);
 			sFile.Close();
 			// The count shown is the number of entries written to the file.
-			_msg = LanguageManager.GetReplacedLabel("spawnexsaved",howSave.Count.ToString());
+			_msg = LanguageManager.GetReplacedLabel("spawnexsaved",toSave.Count.ToString());
 		}
-		else Gateway.GetSender().Call("Spawn", "Save", howSave, OnSave);
+		else Gateway.GetSender().Call("Spawn", "Save", toSave, OnSave);
 	}
 	
 	private void OnSave(object inData)
@@ -133,8 +133,7 @@ public class SaveLoadExample : MonoBehaviour
 			file.Read(buffer, 0, (int)file.Length);
 			file.Close();
 			var serializer = new Serializer();
-			var resultData = serializer.Decode(buffer);
-			OnLoad(resultData);
+			OnLoad(serializer.Decode(buffer));
 		}
 		else
 		{
